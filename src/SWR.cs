@@ -49,7 +49,7 @@ namespace PelneDor
 
                 int port = readerPort;
                 reader.ConnectTimeout = Convert.ToInt32(readerTimeout);
-                reader.Connect(readerIP);
+                reader.Connect(readerIP, port);
                 Console.WriteLine("Successfully connected.");
                 // Releases the reports the reader held while the link was down (see
                 // HoldReportsOnDisconnect), so tags seen during an outage are still delivered.
@@ -256,7 +256,7 @@ namespace PelneDor
         {
             try
             {
-                reader.SetGpo(1, true);
+                reader.SetGpo(port, value);
 
             }
             catch (OctaneSdkException e)
