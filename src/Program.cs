@@ -53,7 +53,16 @@ namespace PelneDor
         private static void PrintGarment(Tag tag)
         {
             string epc = tag.Epc.ToHexString();
-            Garment garment = dataModel.GetInfo(epc);
+            Garment garment;
+            try
+            {
+                garment = dataModel.GetInfo(epc);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("{0} : look-up failed, {1}", epc, e.Message);
+                return;
+            }
             // GetInfo leaves every field null when no row matches.
             if (garment.Primaryid == null)
             {

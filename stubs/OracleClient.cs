@@ -125,9 +125,12 @@ namespace Oracle.ManagedDataAccess.Client
             return _rows.GetString(i);
         }
 
+        /// <summary>
+        /// Throws OverflowException for a value that does not fit, as Oracle's does.
+        /// </summary>
         public int GetInt32(int i)
         {
-            return _rows.GetInt32(i);
+            return Convert.ToInt32(_rows.GetInt64(i));
         }
 
         public void Dispose()

@@ -58,8 +58,8 @@ WHERE v.PRIMARYID = :id ";
         public static string req_GetInfo = @"select primaryid, customernumber, customername,clientnumber, clientname, lastoutnote, prod_desc, id_qty from v_cdn_stackcheck where primaryid = :id ";
 
         /// <summary>
-        /// Always returns a Garment. If no row matches, or the query fails before any read, every
-        /// property stays null. If several rows match, the last one read wins.
+        /// If no row matches, every property stays null; a failed query or read throws, so it is not
+        /// taken for no match. If several rows match, the last one read wins.
         /// </summary>
         public static PelneDor.Class.Garment GetInfo(string t)
         {
@@ -70,7 +70,7 @@ WHERE v.PRIMARYID = :id ";
 
                 OracleCommand command = new OracleCommand();
                 // Relies on the shared connection already being open. A closed one makes
-                // ExecuteReader throw into the empty catch.
+                // ExecuteReader throw.
                 command.Connection = Program.conn;
                 command.CommandText = req_GetInfo;
                 // With a single bind variable, the default positional binding still lands on :id.
@@ -83,8 +83,8 @@ WHERE v.PRIMARYID = :id ";
                         while (reader.Read())
                         {
                             // Database NULL becomes "Undefined", so callers can tell a missing
-                            // value from no match at all. Numeric columns must fit in Int32.
-                            // Otherwise the read stops, keeping only the fields set so far.
+                            // value from no match at all. Numeric columns must fit in Int32,
+                            // or the read throws.
                             one.Primaryid = reader.IsDBNull(0)
                                     ? "Undefined"
                                     : reader.GetString(0);
@@ -117,6 +117,7 @@ WHERE v.PRIMARYID = :id ";
             }
             catch (Exception)
             {
+                throw;
             }
 
 
