@@ -126,7 +126,7 @@ namespace Oracle.ManagedDataAccess.Client
         }
 
         /// <summary>
-        /// Throws OverflowException for a value that does not fit, as Oracle's does.
+        /// Throws for a value that does not fit in Int32, where SQLite's own GetInt32 cuts it.
         /// </summary>
         public int GetInt32(int i)
         {
