@@ -47,9 +47,8 @@ namespace PelneDor
             {
                 Console.WriteLine("Attempting to connect to {0} ({1}).", readerName, readerIP);
 
-                int port = readerPort;
-                reader.ConnectTimeout = Convert.ToInt32(readerTimeout);
-                reader.Connect(readerIP, port);
+                reader.ConnectTimeout = readerTimeout;
+                reader.Connect(readerIP, readerPort);
                 Console.WriteLine("Successfully connected.");
                 // Releases the reports the reader held while the link was down (see
                 // HoldReportsOnDisconnect), so tags seen during an outage are still delivered.
@@ -131,19 +130,19 @@ namespace PelneDor
                     {
                         case 1:
                             settings.Antennas.GetAntenna(Convert.ToUInt16(i)).IsEnabled = Convert.ToBoolean(antenna1_activate);
-                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = Convert.ToInt32(antenna1_power);
+                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = antenna1_power;
                             break;
                         case 2:
                             settings.Antennas.GetAntenna(Convert.ToUInt16(i)).IsEnabled = Convert.ToBoolean(antenna2_activate);
-                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = Convert.ToInt32(antenna2_power);
+                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = antenna2_power;
                             break;
                         case 3:
                             settings.Antennas.GetAntenna(Convert.ToUInt16(i)).IsEnabled = Convert.ToBoolean(antenna3_activate);
-                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = Convert.ToInt32(antenna3_power);
+                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = antenna3_power;
                             break;
                         case 4:
                             settings.Antennas.GetAntenna(Convert.ToUInt16(i)).IsEnabled = Convert.ToBoolean(antenna4_activate);
-                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = Convert.ToInt32(antenna4_power);
+                            settings.Antennas.GetAntenna(Convert.ToUInt16(i)).TxPowerInDbm = antenna4_power;
                             break;
                     }   
                 }
