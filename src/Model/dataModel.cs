@@ -61,9 +61,9 @@ WHERE v.PRIMARYID = :id ";
         /// If no row matches, every property stays null; a failed query or read throws, so it is not
         /// taken for no match. If several rows match, the last one read wins.
         /// </summary>
-        public static PelneDor.Class.Garment GetInfo(string t)
+        public static PelneDor.Class.Garment GetInfo(string epc)
         {
-            PelneDor.Class.Garment one = new PelneDor.Class.Garment();
+            PelneDor.Class.Garment garment = new PelneDor.Class.Garment();
 
             try
             {
@@ -74,7 +74,7 @@ WHERE v.PRIMARYID = :id ";
                 command.Connection = Program.conn;
                 command.CommandText = req_GetInfo;
                 // With a single bind variable, the default positional binding still lands on :id.
-                command.Parameters.Add(new OracleParameter("id", t));
+                command.Parameters.Add(new OracleParameter("id", epc));
 
                 using (OracleDataReader reader = command.ExecuteReader())
                 {
@@ -85,28 +85,28 @@ WHERE v.PRIMARYID = :id ";
                             // Database NULL becomes "Undefined", so callers can tell a missing
                             // value from no match at all. Numeric columns must fit in Int32,
                             // or the read throws.
-                            one.Primaryid = reader.IsDBNull(0)
+                            garment.Primaryid = reader.IsDBNull(0)
                                     ? "Undefined"
                                     : reader.GetString(0);
-                            one.CustomerNumber = reader.IsDBNull(1)
+                            garment.CustomerNumber = reader.IsDBNull(1)
                                     ? "Undefined"
                                     : reader.GetInt32(1).ToString();
-                            one.Customer = reader.IsDBNull(2)
+                            garment.Customer = reader.IsDBNull(2)
                                     ? "Undefined"
                                     : reader.GetString(2);
-                            one.ClientNumber = reader.IsDBNull(3)
+                            garment.ClientNumber = reader.IsDBNull(3)
                                     ? "Undefined"
                                     : reader.GetInt32(3).ToString();
-                            one.Client = reader.IsDBNull(4)
+                            garment.Client = reader.IsDBNull(4)
                                     ? "Undefined"
                                     : reader.GetString(4);
-                            one.Notenumber = reader.IsDBNull(5)
+                            garment.Notenumber = reader.IsDBNull(5)
                                     ? "Undefined"
                                     : reader.GetInt32(5).ToString();
-                            one.Product_desc = reader.IsDBNull(6)
+                            garment.Product_desc = reader.IsDBNull(6)
                                     ? "Undefined"
                                     : reader.GetString(6);
-                            one.Itemonnote = reader.IsDBNull(7)
+                            garment.Itemonnote = reader.IsDBNull(7)
                                     ? "Undefined"
                                     : reader.GetInt32(7).ToString();
                         }
@@ -122,7 +122,7 @@ WHERE v.PRIMARYID = :id ";
 
 
 
-            return one;
+            return garment;
         }
 
 
